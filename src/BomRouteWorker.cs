@@ -213,8 +213,8 @@ namespace Renlerio.NetSuite.Core
         }
 
         /// <summary>
-        /// Fills in a missing entity and location from the configuration. Location is set only when
-        /// a LocationId is configured.
+        /// Fills in a missing entity and location from the configuration, and a missing assembly
+        /// item from the item cache. Location is set only when a LocationId is configured.
         /// </summary>
         private void applyParentHeaderProperties(IEnumerable<WorkOrderInfo> workOrderInfos)
         {
@@ -229,6 +229,10 @@ namespace Renlerio.NetSuite.Core
                 {
                     woi.WorkOrder.Properties["location"].Value =
                         new NsRecordRef(NsRecordType.account, _locationId);
+                }
+                if (woi.WorkOrder.Properties["assemblyItem"].Value == null)
+                {
+                    woi.WorkOrder.Properties["assemblyItem"].Value = ItemCache.GetNsRecordRef(woi.ItemId);
                 }
             }
         }

@@ -369,6 +369,12 @@ namespace Renlerio.NetSuite.Core
         NsProperty CreateLineItem(NsRecordType nsRecordType, NsRecordRef nsRecordRef, long expLineNumber,
             string expNestedLineNumber, string expRecordId, string propertyName);
 
+        /// <summary>
+        /// Builds a sublist line for the referenced item and quantity, named by line (for example
+        /// "[1]"), for work order components, assembly members and routing steps.
+        /// </summary>
+        NsProperty CreateLineItem(NsRecordType nsRecordType, NsRecordRef nsRecordRef, double quantity, string line = null);
+
         NsRecord CreateRecord(NsRecordType recordType);
 
         /// <summary>

@@ -5,6 +5,7 @@ namespace Renlerio.NetSuite.Core
     using System.Data.SqlClient;
     using Renlerio.Common;
     using Renlerio.Common.DataAccess;
+    using Renlerio.Common.Diagnostics;
     using Renlerio.Common.Utility;
     using Renlerio.MPC.Common.Integration.PropertyMappings;
     using Renlerio.MPC.Common.Integration.PropertyMappings.Objects;

@@ -23,7 +23,7 @@ namespace Renlerio.NetSuite.Core
         /// <summary>
         /// Initialize a new instance of this type.
         /// </summary>
-        public NsProperty(NsPropType properType, string name, object value)
+        public NsProperty(NsPropType properType, string name, object value = null)
         {
             // The value given here does not set IsChanged. Only the Value setter, MarkAsChanged,
             // or a PropertyChanged event from the value does.

@@ -10,7 +10,7 @@ namespace Renlerio.NetSuite.Core
         /// <summary>
         /// Initialize a new instance of this class.
         /// </summary>
-        public NsRecordRef(NsRecordType recordType, string internalId, string externalId = null, string name = null) 
+        public NsRecordRef(NsRecordType recordType, string internalId = null, string externalId = null, string name = null) 
             : base(recordType, internalId, externalId, name) {}
 
         /// <summary>

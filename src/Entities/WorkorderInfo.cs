@@ -5,7 +5,7 @@ using Renlerio.Common;
 using Renlerio.NetSuite.Core.Config;
 using Renlerio.MPC.Common.Integration.NetSuite.Configuration;
 
-using NSEntities = Renlerio.NetSuite.Core.Entities;
+using NSEntities = Renlerio.NetSuite.Core;
 
 namespace Renlerio.NetSuite.Core.Entities
 {
