@@ -364,7 +364,7 @@ namespace Renlerio.NetSuite.Core
                         {
                             link = customFieldsList.Properties["custbodyexp_createdfrom"];
                         }
-                        link.Value = new NsFieldListRef(customFieldForCreatedFromListScriptId, customFieldForCreatedFromListInternalId,
+                        link.Value = new NsFieldListRef(customFieldForCreatedFromListInternalId, customFieldForCreatedFromListScriptId,
                             new[] { new NsListOrRecordRef(woi.ParentRecordRef.InternalId, woi.ParentRecordRef.ExternalId, string.Empty, string.Empty, string.Empty, string.Empty) });
                     }
                     var item = (((NsObject)workOrderRec.Properties["itemList"].Value).Properties["item"].Value as NsObject);
@@ -410,7 +410,7 @@ namespace Renlerio.NetSuite.Core
                         {
                             var line = (wc.WorkOrderLine.Value as NsObject);
                             var link = (((NsObject)line.Properties["customFieldList"].Value as NsObject).Properties["custcolexp_workorder"]);
-                            link.Value = new NsFieldListRef(customFieldForCreatedFromScriptId, customFieldForCreatedFromInternalId,
+                            link.Value = new NsFieldListRef(customFieldForCreatedFromInternalId, customFieldForCreatedFromScriptId,
                                 new[] { new NsListOrRecordRef(wc.WorkOrderInfo.WorkOrderId, wc.WorkOrderInfo.WorkOrderName, string.Empty, string.Empty, string.Empty, string.Empty) });
                         }
 
