@@ -214,7 +214,8 @@ namespace Renlerio.NetSuite.Core
 
         /// <summary>
         /// Fills in a missing entity and location from the configuration, and a missing assembly
-        /// item from the item cache. Location is set only when a LocationId is configured.
+        /// item and component items from the item cache. Location is set only when a LocationId is
+        /// configured.
         /// </summary>
         private void applyParentHeaderProperties(IEnumerable<WorkOrderInfo> workOrderInfos)
         {
@@ -233,6 +234,10 @@ namespace Renlerio.NetSuite.Core
                 if (woi.WorkOrder.Properties["assemblyItem"].Value == null)
                 {
                     woi.WorkOrder.Properties["assemblyItem"].Value = ItemCache.GetNsRecordRef(woi.ItemId);
+                }
+                foreach (var wc in woi.Components.Where(c => c.WorkOrderLine.NsObjectValue.Properties["item"].Value == null))
+                {
+                    wc.WorkOrderLine.NsObjectValue.Properties["item"].Value = ItemCache.GetNsRecordRef(wc.UsedItemId);
                 }
             }
         }

@@ -144,6 +144,20 @@ namespace Renlerio.NetSuite.Core.Tests
         }
 
         [Fact]
+        public void CreateWorkOrders_WithACacheEmptiedSinceTheConfigurationWasBuilt_TakesComponentItemsFromTheItemCache()
+        {
+            var scenario = new Scenario();
+            scenario.CreateWorkOrders();
+            ItemCache.ExpireItems();
+            scenario.Configure();
+
+            scenario.CreateWorkOrders();
+
+            var bikeOrder = scenario.Load(scenario.Configuration.WorkOrderInfos.Single().WorkOrderId);
+            Assert.Equal(new[] { "WHEEL-ASM", "FRAME" }, Scenario.Lines(bikeOrder).Select(l => itemId(scenario, l)));
+        }
+
+        [Fact]
         public void CreateWorkOrders_Legacy_LinksParentsAndChildrenThroughCustomFieldsWithoutRoutes()
         {
             var scenario = new Scenario(NsVersion.v2016_2);
@@ -188,12 +202,7 @@ namespace Renlerio.NetSuite.Core.Tests
         {
             NetSuiteSettings.RouteCreateBehavior = RouteCreateBehavior.Singly;
             var scenario = new Scenario();
-            var bikeAssembly = scenario.Client.CreateRecord(NsRecordType.assemblyItem);
-            bikeAssembly.SetString("itemId", "BIKE-ASM");
-            var memberList = new NsObject();
-            memberList.Add(new NsProperty(NsPropType.NsObject, "itemMember", new NsObject()));
-            bikeAssembly.SetNsObject("memberList", memberList);
-            var bikeAssemblyId = scenario.Client.Save(bikeAssembly).InternalId;
+            var bikeAssemblyId = scenario.SaveItem("BIKE-ASM", NsRecordType.assemblyItem);
             var route = scenario.Client.CreateRecord(NsRecordType.manufacturingRouting);
             route.SetString("name", "Bike route");
             route.SetNsRecordRef("item", new NsRecordRef(NsRecordType.assemblyItem, bikeAssemblyId));
