@@ -296,13 +296,17 @@ namespace Renlerio.NetSuite.Core.Sdk
 
         private static NsRecord copy(NsRecord record)
         {
-            var result = new NsRecord(copy(record.RecordRef) as NsBaseRef, null);
-            foreach (var property in record.Properties)
+            return copyProperties(record, new NsRecord(copy(record.RecordRef) as NsBaseRef, null));
+        }
+
+        private static T copyProperties<T>(NsObjectBase from, T to) where T : NsObjectBase
+        {
+            foreach (var property in from.Properties)
             {
-                result.Properties.Add(property.Key, copy(property.Value));
+                to.Properties.Add(property.Key, copy(property.Value));
             }
 
-            return result;
+            return to;
         }
 
         private static NsProperty copy(NsProperty property)
@@ -315,13 +319,7 @@ namespace Renlerio.NetSuite.Core.Sdk
             var nsObject = value as NsObject;
             if (nsObject != null)
             {
-                var result = new NsObject();
-                foreach (var property in nsObject.Properties)
-                {
-                    result.Properties.Add(property.Key, copy(property.Value));
-                }
-
-                return result;
+                return copyProperties(nsObject, new NsObject());
             }
 
             var recordRef = value as NsRecordRef;
