@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Xml.Linq;
 using Npgsql;
 using Renlerio.Common.DataAccess;
 using Renlerio.MPC.Common.Integration;
