@@ -229,7 +229,7 @@ namespace Renlerio.NetSuite.Core
                 if (woi.WorkOrder.Properties["location"].Value == null && !string.IsNullOrEmpty(_locationId))
                 {
                     woi.WorkOrder.Properties["location"].Value =
-                        new NsRecordRef(NsRecordType.account, _locationId);
+                        new NsRecordRef(NsRecordType.location, _locationId);
                 }
                 if (woi.WorkOrder.Properties["assemblyItem"].Value == null)
                 {

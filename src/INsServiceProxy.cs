@@ -182,6 +182,7 @@ namespace Renlerio.NetSuite.Core
         shoppingCartExtItem,
         manufacturingRouting,
         manufacturingRoutingRoutingStep,
+        manufacturingCostTemplate,
 
         // Record types supporting custom fields on line items, e.g. manufacturingWorkOrder.itemList[*]
         estimateItem,

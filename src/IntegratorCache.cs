@@ -19,35 +19,24 @@ namespace Renlerio.NetSuite.Core
 
         public static IEnumerable<NsMappedProperty> GetMappedProperties(SeriesIdentifier seriesId, NsRecordType recordType, bool isHeader)
         {
-            // initialize mapped properties cache if necessary
-            if (_mappedProperties == null)
+            // The dictionary and its registries are only read and written under the lock, as
+            // another thread may add to them or expire them at any time.
+            lock (_mappedPropertyLockObj)
             {
-                lock (_mappedPropertyLockObj)
-                {
-                    // The null check is repeated under the lock so that only one dictionary is
-                    // ever created when several threads start at once.
-                    if (_mappedProperties == null)
-                        _mappedProperties = new CaseInsensitiveDictionary<NsMappedPropertyRegistry>();
-                }
-            }
+                // initialize mapped properties cache if necessary
+                if (_mappedProperties == null)
+                    _mappedProperties = new CaseInsensitiveDictionary<NsMappedPropertyRegistry>();
 
-            // initialize mapped properties collection if necessary
-            if (!_mappedProperties.ContainsKey(seriesId.SeriesId))
-            {
-                lock (_mappedPropertyLockObj)
-                {
-                    // The key is checked again under the lock so that two threads that both saw it
-                    // missing create only one registry per series.
-                    if (!_mappedProperties.ContainsKey(seriesId.SeriesId))
-                        _mappedProperties.Add(seriesId.SeriesId, new NsMappedPropertyRegistry(seriesId));
-                }
+                // initialize mapped properties collection if necessary
+                if (!_mappedProperties.ContainsKey(seriesId.SeriesId))
+                    _mappedProperties.Add(seriesId.SeriesId, new NsMappedPropertyRegistry(seriesId));
+
+                NsMappedPropertyRegistry registry = _mappedProperties[seriesId.SeriesId];
+                // The registry is loaded for this record type and header flag on every call, before
+                // its properties are enumerated.
+                registry.LoadProperties(recordType, isHeader);
+                return registry.EnumProperties(recordType, isHeader);
             }
-            
-            NsMappedPropertyRegistry registry = _mappedProperties[seriesId.SeriesId];
-            // The registry is loaded for this record type and header flag on every call, before
-            // its properties are enumerated.
-            registry.LoadProperties(recordType, isHeader);
-            return registry.EnumProperties(recordType, isHeader);
         }
 
         public static void ExpireMappedProperties()
@@ -62,32 +51,25 @@ namespace Renlerio.NetSuite.Core
 
         public static IEnumerable<string> GetContextProperties(string entityName)
         {
-            // initialize context properties cache if necessary
-            if (_contextProperties == null)
+            // The dictionary is only read and written under the lock, as another thread may add
+            // to it or expire it at any time.
+            lock (_contextPropertyLockObj)
             {
-                lock (_contextPropertyLockObj)
-                {
-                    if (_contextProperties == null)
-                        _contextProperties = new CaseInsensitiveDictionary<IEnumerable<string>>();
-                }
-            }
+                // initialize context properties cache if necessary
+                if (_contextProperties == null)
+                    _contextProperties = new CaseInsensitiveDictionary<IEnumerable<string>>();
 
-            // initialize context properties collection if necessary
-            if (!_contextProperties.ContainsKey(entityName))
-            {
-                lock (_contextPropertyLockObj)
+                // initialize context properties collection if necessary
+                if (!_contextProperties.ContainsKey(entityName))
                 {
-                    if (!_contextProperties.ContainsKey(entityName))
-                    {
-                        // The database read runs inside the lock, so each entity name is queried
-                        // once per cache lifetime even when several threads miss at the same time.
-                        IEnumerable<string> props = getContextProperties(entityName);
-                        _contextProperties[entityName] = props;
-                    }
+                    // The database read runs inside the lock, so each entity name is queried
+                    // once per cache lifetime even when several threads miss at the same time.
+                    IEnumerable<string> props = getContextProperties(entityName);
+                    _contextProperties[entityName] = props;
                 }
-            }
 
-            return _contextProperties[entityName];
+                return _contextProperties[entityName];
+            }
         }
 
         public static void ExpireContextProperties()

@@ -179,7 +179,7 @@ namespace Renlerio.NetSuite.Core
                     // Another thread may have cached this id while the record was being built.
                     // Returning skips a second save, and AddToCache is not needed because the
                     // entry is already there.
-                    if (_items.ContainsKey(itemId))
+                    if (isCached(itemId))
                     {
                         //someone beat us to saving this, no need to save it twice
                         return;
@@ -228,9 +228,12 @@ namespace Renlerio.NetSuite.Core
         /// </summary>
         private static string FindCachedInternalId(string itemId, ItemCacheInfo itemCacheInfo)
         {
-            if (_items.ContainsKey(itemId))
+            lock (_itemsLocker)
             {
-                return _items[itemId];
+                if (_items.ContainsKey(itemId))
+                {
+                    return _items[itemId];
+                }
             }
             var cachedInternalId = string.Empty;
             if (!string.IsNullOrEmpty(itemCacheInfo.InternalId))
@@ -277,23 +280,37 @@ namespace Renlerio.NetSuite.Core
         /// </summary>
         public static NsRecordRef GetNsRecordRef(string id)
         {
-            if (Items.ContainsKey(id))
+            lock (_itemsLocker)
             {
-                var parts = Items[id].Split('|');
-                var type = NsRecordType.account;
-                if (parts.Length == 1)
+                if (Items.ContainsKey(id))
                 {
-                    return new NsRecordRef(type, parts[0]);
-                }
-                if (parts.Length == 2)
-                {
-                    return new NsRecordRef(type, parts[1]);
+                    var parts = Items[id].Split('|');
+                    var type = NsRecordType.account;
+                    if (parts.Length == 1)
+                    {
+                        return new NsRecordRef(type, parts[0]);
+                    }
+                    if (parts.Length == 2)
+                    {
+                        return new NsRecordRef(type, parts[1]);
+                    }
                 }
             }
             return null;
         }
 
         #region helper methods
+
+        /// <summary>
+        /// Reads the process-wide cache under its lock, as other tasks and sessions write to it.
+        /// </summary>
+        private static bool isCached(string itemId)
+        {
+            lock (_itemsLocker)
+            {
+                return _items.ContainsKey(itemId);
+            }
+        }
 
         private static string getMRPId(NsRecordRef item)
         {            
@@ -378,7 +395,7 @@ namespace Renlerio.NetSuite.Core
                 var itemId = salesLineInfo.SourceConfigOption.UsedOptionId;
                 var externalId = salesLineInfo.ExternalId;
                 var internalId = salesLineInfo.InternalId;
-                if (!_items.ContainsKey(itemId) && !string.IsNullOrEmpty(externalId) && string.IsNullOrEmpty(internalId))
+                if (!isCached(itemId) && !string.IsNullOrEmpty(externalId) && string.IsNullOrEmpty(internalId))
                 {
                     externalIds.Add(externalId);
                 }
@@ -756,7 +773,7 @@ namespace Renlerio.NetSuite.Core
         {
             NsRecord itemRecord = null;
             // Use direct update of assembly here as opposed to the item cache method below
-            if (_items.ContainsKey(workOrderInfo.ItemId) && NetSuiteSettings.CreateDefaultAssembliesBehavior == CreateDefaultAssembliesBehavior.Indirectly)
+            if (isCached(workOrderInfo.ItemId) && NetSuiteSettings.CreateDefaultAssembliesBehavior == CreateDefaultAssembliesBehavior.Indirectly)
             {
                 itemRecord = client.CreateRecord(workOrderInfo.ProductType);
                 var recordRef = GetNsRecordRef(workOrderInfo.ItemId);
@@ -931,7 +948,10 @@ namespace Renlerio.NetSuite.Core
         {
             _requiredItemRef = null;
             _workorderRequiredItemRef = null;
-            _items.Clear();
+            lock (_itemsLocker)
+            {
+                _items.Clear();
+            }
         }
 
         #endregion

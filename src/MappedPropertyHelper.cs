@@ -66,9 +66,9 @@ namespace Renlerio.NetSuite.Core
                 string name = mp.HostHeaderName;
                 if (!_excludedPropSet.Contains(name))
                 {
-                    // The leading "//" searches the whole document, not just below configElem, so
-                    // the first hostheader child with this name anywhere wins.
-                    var mappedPropElem = configElem.XPathSelectElement("//hostheader/" + name);
+                    // The search stays below configElem, so the first hostheader child with this
+                    // name in that element wins.
+                    var mappedPropElem = configElem.XPathSelectElement(".//hostheader/" + name);
                     // The default only survives when the element is missing and the behavior is
                     // neither Skip nor Throw.
                     string data = mp.DefaultValue;

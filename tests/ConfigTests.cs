@@ -1,6 +1,9 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Renlerio.NetSuite.Core.Config;
+using Renlerio.NetSuite.Core.Entities;
 using Xunit;
 
 namespace Renlerio.NetSuite.Core.Tests
@@ -32,6 +35,30 @@ namespace Renlerio.NetSuite.Core.Tests
             Assert.Equal("10", bike.Operations[0]["ERP_SetupTime"]);
             var nested = line.NestedConfigLines.Single();
             Assert.Equal(("001", "001.002", "BELL"), (line.NestedLineNumber, nested.NestedLineNumber, nested.LineOptions.Single().UsedOptionId));
+        }
+
+        [Fact]
+        public void ConfigEntity_ReadsNumbersWithAPointUnderACommaCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var line = new ConfigEntity(@"<c><lineitem id='1' seriesid='3:BIKES'><category usage='L'>
+                    <option id='A' rid='X' CRM_Price='9.95'><quantity>1.5</quantity><unitprice>2.25</unitprice></option></category>
+                    <bom><assembly rid='X' id='A' qty='0.5'><material id='M' qty='0.25'/><operation id='O' qty='1.5' ERP_SetupTime='0.5' ERP_RunRate='1.5'/></assembly></bom>
+                    </lineitem></c>")[1];
+
+                var option = line.LineOptions.Single();
+                var operation = option.Assembly.Operations.Single();
+                var step = new RoutingStepInfo(operation, null, 1, line.SeriesIdentifier);
+                Assert.Equal((1.5m, 2.25m, 9.95m, 0.5m, 0.25m, 1.5m), (option.Quantity, option.UnitPrice, option.UsedUnitPrice, option.Assembly.Quantity, option.Assembly.Materials.Single().Quantity, operation.Quantity));
+                Assert.Equal((0.5, 1.5), (step.SetupTime, step.RunRate));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Linq;
 using Renlerio.Common;
 using Renlerio.Common.Utility;
@@ -69,6 +70,8 @@ namespace Renlerio.NetSuite.Core.Tests
 
             Assert.Equal(new[] { "PONumber", "Channel" }, props.Keys);
             Assert.Equal(("PO-7", "String", "web"), (props["PONumber"].Value, props["PONumber"].HostEntityType, props["Channel"].Value));
+            var sections = XElement.Parse("<configuration><section><hostheader><PONumber>PO-1</PONumber></hostheader></section><section><hostheader><PONumber>PO-2</PONumber></hostheader></section></configuration>");
+            Assert.Equal("PO-2", MappedPropertyHelper.GetHeaderMappedPropertiesFromConfigXml(Bikes, sections.Elements().Last(), NsRecordType.salesOrder)["PONumber"].Value);
         }
 
         [Fact]

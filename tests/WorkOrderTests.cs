@@ -139,8 +139,9 @@ namespace Renlerio.NetSuite.Core.Tests
             Assert.Equal("Bike route", route.GetString("name"));
             Assert.Equal("L5", route.GetNsObject("locationList")[0].Value.GetPropertyValue<string>("InternalId"));
             Assert.Equal(new[] { "Weld", "Paint" }, Scenario.Lines(route, "routingStepList", "manufacturingRoutingRoutingStep").Select(s => s.GetString("operationName")));
-            Assert.Equal(new[] { "Lace" }, Scenario.Lines(scenario.Client.Load(wheelOrder.GetNsRecordRef("manufacturingRouting")), "routingStepList", "manufacturingRoutingRoutingStep")
-                .Select(s => s.GetString("operationName")));
+            var lace = Scenario.Lines(scenario.Client.Load(wheelOrder.GetNsRecordRef("manufacturingRouting")), "routingStepList", "manufacturingRoutingRoutingStep").Single();
+            Assert.Equal("Lace", lace.GetString("operationName"));
+            Assert.Equal((NsRecordType.entityGroup, "7"), (lace.GetNsRecordRef("manufacturingWorkCenter").RecordType, lace.GetNsRecordRef("manufacturingWorkCenter").InternalId));
         }
 
         [Fact]

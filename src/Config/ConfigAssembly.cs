@@ -54,7 +54,7 @@ namespace Renlerio.NetSuite.Core.Config
                 _seriesId = assemblyElem.GetAttrValue("seriesid", seriesId);
                 _assemblyName = assemblyElem.GetAttrValue("name");
                 // A missing qty becomes 0; a non-numeric value makes decimal.Parse throw.
-                _quantity = decimal.Parse(assemblyElem.GetAttrValue("qty", "0"));
+                _quantity = decimal.Parse(assemblyElem.GetAttrValue("qty", "0"), System.Globalization.CultureInfo.InvariantCulture);
                 // Properties is never null after this point, so the indexer can be used on any
                 // parsed element.
                 _properties = assemblyElem.GetXmlProperties() ?? new CaseInsensitiveDictionary<string>();

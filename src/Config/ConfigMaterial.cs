@@ -34,7 +34,7 @@ namespace Renlerio.NetSuite.Core.Config
                 _materialId = materialElem.GetAttrValue("id");
                 _materialName = materialElem.GetAttrValue("name");
                 // A missing qty becomes 0; a non-numeric value throws.
-                _quantity = decimal.Parse(materialElem.GetAttrValue("qty", "0"));
+                _quantity = decimal.Parse(materialElem.GetAttrValue("qty", "0"), System.Globalization.CultureInfo.InvariantCulture);
                 _properties = materialElem.GetXmlProperties() ?? new CaseInsensitiveDictionary<string>();
             }
         }

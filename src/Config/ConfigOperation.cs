@@ -30,7 +30,7 @@ namespace Renlerio.NetSuite.Core.Config
                 _operationId = _operationElem.GetAttrValue("id");
                 _operationName = _operationElem.GetAttrValue("name");
                 // A missing qty becomes 0; a non-numeric value throws.
-                _quantity = decimal.Parse(operationElem.GetAttrValue("qty", "0"));
+                _quantity = decimal.Parse(operationElem.GetAttrValue("qty", "0"), System.Globalization.CultureInfo.InvariantCulture);
                 _properties = operationElem.GetXmlProperties() ?? new CaseInsensitiveDictionary<string>();
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using Renlerio.Common.Utility;
@@ -113,15 +114,15 @@ namespace Renlerio.NetSuite.Core.Config
                 _optionDesc =  optionElem.Element("description")?.Value  ?? string.Empty ;
                 // Quantity and unit price come from child elements, not attributes, and default to
                 // 0 when absent.
-                _quantity = decimal.Parse(optionElem.Element("quantity")?.Value ?? "0");
-                _unitPrice = decimal.Parse(optionElem.Element("unitprice")?.Value ?? "0");
+                _quantity = decimal.Parse(optionElem.Element("quantity")?.Value ?? "0", CultureInfo.InvariantCulture);
+                _unitPrice = decimal.Parse(optionElem.Element("unitprice")?.Value ?? "0", CultureInfo.InvariantCulture);
                 _properties = optionElem.GetXmlProperties() ?? new CaseInsensitiveDictionary<string>();
                 _erpItemNo = this["ERP_ItemNo"];
                 //match spelling of config property exactly or will not get crm desc
                 _crmProductDesc = this["CRM_ProductDesc"];
                 var crmPrice = this["CRM_Price"];
                 if (!String.IsNullOrEmpty(crmPrice))
-                    _crmPrice = decimal.Parse(crmPrice);
+                    _crmPrice = decimal.Parse(crmPrice, CultureInfo.InvariantCulture);
 
                 // The option's rid is passed explicitly so the assembly keeps it even when the BOM
                 // element's own rid differs in case.

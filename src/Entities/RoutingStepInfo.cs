@@ -68,9 +68,9 @@ namespace Renlerio.NetSuite.Core.Entities
         {
             OperationName = configOperation.OperationName;
             // A missing attribute counts as 0, but a present non-numeric value makes double.Parse
-            // throw. Parsing uses the current culture.
-            SetupTime = double.Parse(configOperation["ERP_SetupTime"] ?? "0");
-            RunRate = double.Parse(configOperation["ERP_RunRate"] ?? "0");
+            // throw. The XML writes numbers with a point whatever the culture.
+            SetupTime = double.Parse(configOperation["ERP_SetupTime"] ?? "0", System.Globalization.CultureInfo.InvariantCulture);
+            RunRate = double.Parse(configOperation["ERP_RunRate"] ?? "0", System.Globalization.CultureInfo.InvariantCulture);
             ManufacturingWorkCenter = configOperation["ERP_WorkCenter"];
             ManufacturingCostTemplate = configOperation["ERP_CostTemplate"];
             RoutingStep = routeStep;
@@ -87,10 +87,10 @@ namespace Renlerio.NetSuite.Core.Entities
 
                 RoutingStep.NsObjectValue.SetDouble("setupTime", SetupTime);
                 RoutingStep.NsObjectValue.SetDouble("runRate", RunRate);
-                // Both references are created with record type account, using the raw attribute
-                // strings as internal ids, which may be null.
-                RoutingStep.NsObjectValue.SetNsRecordRef("manufacturingWorkCenter", new NsRecordRef(NsRecordType.account, ManufacturingWorkCenter));
-                RoutingStep.NsObjectValue.SetNsRecordRef("manufacturingCostTemplate", new NsRecordRef(NsRecordType.account, ManufacturingCostTemplate));
+                // A work center is an entity group. Both references use the raw attribute strings as
+                // internal ids, which may be null.
+                RoutingStep.NsObjectValue.SetNsRecordRef("manufacturingWorkCenter", new NsRecordRef(NsRecordType.entityGroup, ManufacturingWorkCenter));
+                RoutingStep.NsObjectValue.SetNsRecordRef("manufacturingCostTemplate", new NsRecordRef(NsRecordType.manufacturingCostTemplate, ManufacturingCostTemplate));
 
                 // Mapped properties are applied last, so they overwrite the fields set just above.
                 var properties = MappedPropertyHelper.GetMappedPropertiesFromConfigElement(SeriesIdentifier, configOperation, NsRecordType.manufacturingRoutingRoutingStep);
