@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using Renlerio.Common;
 using Xunit;
 
@@ -57,6 +58,35 @@ namespace Renlerio.NetSuite.Core.Tests
             Assert.Empty(IntegratorCache.GetContextProperties("estimate"));
             IntegratorCache.ExpireContextProperties();
             Assert.Equal(new[] { "memo", "shipDate", "terms" }, IntegratorCache.GetContextProperties("salesOrder"));
+        }
+
+        [Fact]
+        public void GetMappedAndContextProperties_AnswerWhileAnotherThreadExpiresThem()
+        {
+            Db.Exec("INSERT INTO dbo.ContextPropField VALUES ('salesOrder', 'terms')");
+            var expiring = true;
+            var expirer = new Thread(() =>
+            {
+                while (Volatile.Read(ref expiring))
+                {
+                    IntegratorCache.ExpireMappedProperties();
+                    IntegratorCache.ExpireContextProperties();
+                }
+            });
+            expirer.Start();
+            try
+            {
+                for (var i = 0; i < 500; i++)
+                {
+                    Assert.Empty(IntegratorCache.GetMappedProperties(Bikes, NsRecordType.salesOrder, true));
+                    Assert.Equal(new[] { "terms" }, IntegratorCache.GetContextProperties("salesOrder"));
+                }
+            }
+            finally
+            {
+                Volatile.Write(ref expiring, false);
+                expirer.Join();
+            }
         }
     }
 }
